@@ -148,11 +148,11 @@ namespace AscentFunctions
                             InstancesAllowed = StringToInt(item["InstancesAllowed"].N),
                             RegistrationType = StringToInt(item["RegistrationType"].N),
                             RenewalType = StringToInt(item["RenewalType"].N),
-                            Restricted = item["Restricted"].BOOL,
-                            ISNOrderRequired = item["ISNOrderRequired"].BOOL,
+                            Restricted = item["Restricted"].BOOL ?? false,
+                            ISNOrderRequired = item["ISNOrderRequired"].BOOL ?? false,
      
-                            Owner = item["Owner"].BOOL,
-                            Expires = item["Expires"].BOOL,
+                            Owner = item["Owner"].BOOL ?? false,
+                            Expires = item["Expires"].BOOL ?? false,
                             ExpirationDate = DateTime.Parse(item["ExpirationDate"].S),
                             EncryptionKey = item["EncryptionKey"].S,
                             LastAccess = DateTime.Parse(item["LastAccess"].S),
@@ -190,7 +190,7 @@ namespace AscentFunctions
                         if (item != null)
                         {
                             rModel.CompanyName = item["Name"].S;
-                            rModel.EncryptData = item["EncryptData"].BOOL;
+                            rModel.EncryptData = item["EncryptData"].BOOL ?? false;
                         }
                     }
                     catch (Exception e)
@@ -250,10 +250,10 @@ namespace AscentFunctions
                             InstancesAllowed = StringToInt(item["InstancesAllowed"].N),
                             RegistrationType = StringToInt(item["RegistrationType"].N),
                             RenewalType = StringToInt(item["RenewalType"].N),
-                            Restricted = item["Restricted"].BOOL,
-                            ISNOrderRequired = item["ISNOrderRequired"].BOOL,
-                            Owner = item["Owner"].BOOL,
-                            Expires = item["Expires"].BOOL,
+                            Restricted = item["Restricted"].BOOL ?? false,
+                            ISNOrderRequired = item["ISNOrderRequired"].BOOL ?? false,
+                            Owner = item["Owner"].BOOL ?? false,
+                            Expires = item["Expires"].BOOL ?? false,
                             ExpirationDate = DateTime.Parse(item["ExpirationDate"].S),
                             EncryptionKey = item["EncryptionKey"].S,
                             LastAccess = DateTime.Parse(item["LastAccess"].S),
@@ -285,7 +285,7 @@ namespace AscentFunctions
                         {
                             CompanyID = item["CompanyID"].S,
                             Name = item["Name"].S,
-                            EncryptData = item["EncryptData"].BOOL
+                            EncryptData = item["EncryptData"].BOOL ?? false
                         };
                     }
                 }
@@ -407,10 +407,10 @@ namespace AscentFunctions
                             InstancesAllowed = StringToInt(item["InstancesAllowed"].N),
                             RegistrationType = StringToInt(item["RegistrationType"].N),
                             RenewalType = StringToInt(item["RenewalType"].N),
-                            Restricted = item["Restricted"].BOOL,
-                            ISNOrderRequired = item["ISNOrderRequired"].BOOL,
-                            Owner = item["Owner"].BOOL,
-                            Expires = item["Expires"].BOOL,
+                            Restricted = item["Restricted"].BOOL ?? false,
+                            ISNOrderRequired = item["ISNOrderRequired"].BOOL ?? false,
+                            Owner = item["Owner"].BOOL ?? false,
+                            Expires = item["Expires"].BOOL ?? false,
                             ExpirationDate = DateTime.Parse(item["ExpirationDate"].S),
                             EncryptionKey = item["EncryptionKey"].S,
                             LastAccess = DateTime.Parse(item["LastAccess"].S),
@@ -442,7 +442,7 @@ namespace AscentFunctions
                         {
                             CompanyID = item["CompanyID"].S,
                             Name = item["Name"].S,
-                            EncryptData = item["EncryptData"].BOOL
+                            EncryptData = item["EncryptData"].BOOL ?? false
                         };
                     }
                 }
@@ -753,7 +753,7 @@ namespace AscentFunctions
                     if (item != null)
                     {
                         rcModel.Name = item["Name"].S;
-                        rcModel.EncryptData = item["EncryptData"].BOOL;
+                        rcModel.EncryptData = item["EncryptData"].BOOL ?? false;
                     }
                 }
                 catch (Exception e)
@@ -795,7 +795,7 @@ namespace AscentFunctions
                         {
                             CompanyID = item["CompanyID"].S,
                             Name = item["Name"].S,
-                            EncryptData = item["EncryptData"].BOOL
+                            EncryptData = item["EncryptData"].BOOL ?? false
                         };
                     }
                     
@@ -966,7 +966,7 @@ namespace AscentFunctions
                         File.AppendAllText(Path.Combine(LogFilePath, "AwsResponses.log"), JsonConvert.SerializeObject(response, Formatting.Indented));
                     // Count covers only the first result page; -1 signals a failure, distinct from
                     // 0 matching licences.
-                    return response.Count;
+                    return response.Count ?? 0;
                 }
                 catch (Exception e)
                 {
