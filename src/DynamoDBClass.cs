@@ -26,7 +26,7 @@ namespace AscentFunctions
                 // Reachability is judged by one ICMP echo to a public DNS server with a one-second
                 // timeout; networks that block ICMP report false even when HTTPS to AWS works.
                 var ping = new Ping();
-                var address = "8.8.8.8";
+                var address = Environment.GetEnvironmentVariable("PING_ADDRESS") ?? "8.8.8.8";
                 var buffer = new byte[32];
                 var timeout = 1000;
                 var pingOptions = new PingOptions();
