@@ -75,6 +75,14 @@ namespace AscentFunctions
             }
 
             DisconnectFromSketchApp();
+
+            // The app has exited with its application-level handlers detached, so the client is
+            // dropped and the next access to SketchClient builds a new one with its handlers.
+            if (_sketchClient != null)
+            {
+                _sketchClient.Dispose();
+                _sketchClient = null;
+            }
         }
 
         public static void DllApexStartObservingSketchEvents()
@@ -202,7 +210,7 @@ namespace AscentFunctions
 
         /// <summary>
         /// Handlers are removed before Exit so that exiting does not call back into this class. The
-        /// client reference is kept here; only the closed handler clears it.
+        /// client reference is kept here; its callers, DllApexClose and the closed handler, clear it.
         /// </summary>
         private static void DisconnectFromSketchApp()
         {
@@ -223,6 +231,9 @@ namespace AscentFunctions
 
         private static void StartObservingSketchEvents()
         {
+            // Detaching first keeps each handler attached once, however often observing starts.
+            StopObservingSketchEvents();
+
             if (_sketchClient != null)
             {
                 _sketchClient.SketchClosing += new System.ComponentModel.CancelEventHandler(_sketchClient_SketchClosing);

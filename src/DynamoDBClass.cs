@@ -25,14 +25,16 @@ namespace AscentFunctions
             {
                 // Reachability is judged by one ICMP echo to a public DNS server with a one-second
                 // timeout; networks that block ICMP report false even when HTTPS to AWS works.
-                var ping = new Ping();
-                var address = Environment.GetEnvironmentVariable("PING_ADDRESS") ?? "8.8.8.8";
-                var buffer = new byte[32];
-                var timeout = 1000;
-                var pingOptions = new PingOptions();
-                var reply = ping.Send(address, timeout, buffer, pingOptions);
-                // Any status other than Success, including TimedOut, counts as offline.
-                return reply.Status == IPStatus.Success;
+                using (var ping = new Ping())
+                {
+                    var address = Environment.GetEnvironmentVariable("PING_ADDRESS") ?? "8.8.8.8";
+                    var buffer = new byte[32];
+                    var timeout = 1000;
+                    var pingOptions = new PingOptions();
+                    var reply = ping.Send(address, timeout, buffer, pingOptions);
+                    // Any status other than Success, including TimedOut, counts as offline.
+                    return reply.Status == IPStatus.Success;
+                }
             }
             catch (Exception)
             {

@@ -14,7 +14,7 @@ namespace AscentFunctions.Tests
 
         public SketchTests()
         {
-            // DllApexClose keeps its client; start each test without one, as a new host process would.
+            // A test may leave its sketch open; start each test without a client, as a new host process would.
             typeof(ApexSketchIntegrationClass).GetField("_sketchClient", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, null);
             Directory.CreateDirectory(_dir);
@@ -35,11 +35,12 @@ namespace AscentFunctions.Tests
             var image = Path.Combine(_dir, "new.png");
 
             Assert.Equal("", ApexSketchIntegrationClass.DllApexCreateNewSketchAs(sketch, image));
+            Assert.Equal("", ApexSketchIntegrationClass.DllApexCreateNewSketchAs(sketch, image));
             SketchClient.SaveSketch();
 
             Assert.True(File.Exists(image));
             Assert.Contains("Sketch Loaded", Log);
-            Assert.Contains("Saved: " + sketch, Log);
+            Assert.Equal(1, Log.Split(new[] { "Saved: " + sketch }, StringSplitOptions.None).Length - 1);
             Assert.Equal("Please specifiy both sketch and image names.",
                 ApexSketchIntegrationClass.DllApexCreateNewSketchAs("", image));
         }
@@ -79,6 +80,10 @@ namespace AscentFunctions.Tests
             Assert.True(File.Exists(image));
             Assert.Contains("Sketch closing", Log);
             Assert.False(ApexSketchIntegrationClass.DllApexIsAppRunning());
+
+            ApexSketchIntegrationClass.DllApexCreateNewSketchAs(Path.Combine(_dir, "again.sketch"), image);
+            SketchClient.ExitApp();
+            Assert.Equal(2, Log.Split(new[] { "Apex Sketch app closed" }, StringSplitOptions.None).Length - 1);
         }
     }
 }
