@@ -28,6 +28,8 @@ namespace AscentFunctions.Tests
 
         private string Log => File.ReadAllText(Path.Combine(_dir, "ApexLog.txt"));
 
+        private int LogCount(string entry) => Log.Split(new[] { entry }, StringSplitOptions.None).Length - 1;
+
         [Fact]
         public void NewSketchIsSavedWithItsImage()
         {
@@ -40,7 +42,7 @@ namespace AscentFunctions.Tests
 
             Assert.True(File.Exists(image));
             Assert.Contains("Sketch Loaded", Log);
-            Assert.Equal(1, Log.Split(new[] { "Saved: " + sketch }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(1, LogCount("Saved: " + sketch));
             Assert.Equal("Please specifiy both sketch and image names.",
                 ApexSketchIntegrationClass.DllApexCreateNewSketchAs("", image));
         }
@@ -56,7 +58,7 @@ namespace AscentFunctions.Tests
 
             Assert.Equal("", ApexSketchIntegrationClass.DllApexOpenSketch(sketch, image));
             Assert.Equal("", ApexSketchIntegrationClass.DllApexOpenSketch(text, image));
-            Assert.Equal(2, Log.Split(new[] { "Sketch Loaded" }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(2, LogCount("Sketch Loaded"));
 
             var message = ApexSketchIntegrationClass.DllApexOpenSketch(Path.Combine(_dir, "missing.sketch"), image);
             Assert.Contains("missing.sketch", message);
@@ -83,7 +85,7 @@ namespace AscentFunctions.Tests
 
             ApexSketchIntegrationClass.DllApexCreateNewSketchAs(Path.Combine(_dir, "again.sketch"), image);
             SketchClient.ExitApp();
-            Assert.Equal(2, Log.Split(new[] { "Apex Sketch app closed" }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(2, LogCount("Apex Sketch app closed"));
         }
     }
 }
