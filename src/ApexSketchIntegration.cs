@@ -276,7 +276,7 @@ namespace AscentFunctions
 
             ApexSketchIntegrationClass.Log("Saved: " + newName);
 
-            string base64 = _sketchClient.SaveAsBase64String();
+            _sketchClient.SaveAsBase64String();
 
             // The image is exported before the host is messaged, so the host receives the message
             // only after the file has been written.
